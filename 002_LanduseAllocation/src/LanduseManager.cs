@@ -83,13 +83,13 @@ namespace LanduseAllocation
 			LandusePattern pattern = new LandusePattern();
 			pattern.LoadLanduseFile(fileName);
 			pattern.LuMgr = this;
+			// This must come before the AddLayer calls; SetTotalArea changes the perimeter bounds
+			// but does not recompute the scores, which AddLayer does.
+			pattern.SetTotalArea(areaManager.TotalArea);
 			foreach (LanduseLayer lyr in lstLanduseLyr)
 			{
 				 pattern.AddLayer(lyr);
 			}
-			// This must come after the AddLayer calls; SetTotalArea changes the perimeter bounds
-			// but does not recompute the scores.
-			pattern.SetTotalArea(areaManager.TotalArea);
 			return pattern;
 		}
 		/// <summary>

@@ -57,9 +57,10 @@ namespace LanduseAllocation
                 seedcol = ptemp.Col;  //种子点的坐标值，贪心算法--直接向右填充
                 int seedrow = ptemp.Row;
                 int x1 = seedcol;
+                // A cell pushed twice is gathered once.
+                if (mask[seedrow, seedcol]) continue;
                 lstRast.Add(ptemp);
-                // Marks the first seed rather than the popped cell.
-                mask[seed.Row, seed.Col] = true;
+                mask[seedrow, seedcol] = true;
                 seedcol++;
                 // The seed cell itself is added without testing its codes.
                 while (!IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2))
@@ -84,7 +85,7 @@ namespace LanduseAllocation
                 {
                     spanAbove = false;
                     //填充掉一行中的所有点，包括中断的部分 
-                    while (IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == false && !mask[seedrow, seedcol] && seedcol < rightcol)
+                    while (IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == false && !mask[seedrow, seedcol] && seedcol <= rightcol)
                     {
                         if (spanAbove == false) spanAbove = true;
                         seedcol++;
@@ -105,46 +106,14 @@ namespace LanduseAllocation
                     if (seedcol == temcol)
                         seedcol++;
                 }
-            }//end while
-
-            // Reached only with an empty stack, since the first loop runs until the stack is
-            // empty.
-            while (stack.Count != 0)
-            {
-                int temcol = 0;
-                int leftcol = 0;
-                int rightcol = 0;
-                ptemp = stack.Pop();
-                seedcol = ptemp.Col;  //种子点的坐标值，贪心算法--直接向右填充
-                int seedrow = ptemp.Row;
-                int x1 = seedcol;
-                lstRast.Add(ptemp);
-                mask[seed.Row, seed.Col] = true;
-                seedcol++;
-                while (!IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2))
-                {
-                    lstRast.Add(new LanduseRaster(seedrow, seedcol));
-                    mask[seedrow, seedcol] = true;
-                    seedcol++;
-                }
-                rightcol = seedcol - 1;	 //最右边的一个像素位置
-                seedcol = x1;--seedcol;	//贪心算法--直接向左边填充
-
-                while (!IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2))
-                {
-                    lstRast.Add(new LanduseRaster(seedrow, seedcol));
-                    mask[seedrow, seedcol] = true;
-                    seedcol--;
-                }
-                leftcol = seedcol + 1;	//最左边的一个像素位置
                 seedcol = x1;
                 seedcol = leftcol;
-                seedrow--;	//位移active列表，填充点所在的上一行
+                seedrow = ptemp.Row - 1;	//位移active列表，填充点所在的上一行
                 while (seedcol <= rightcol)	//循环每一个种子点
                 {
                     spanAbove = false;
                     //填充掉一行中的所有点，包括中断的部分 
-                    while (IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == false && !mask[seedrow, seedcol] && seedcol < rightcol)
+                    while (IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == false && !mask[seedrow, seedcol] && seedcol <= rightcol)
                     {
                         if (spanAbove == false) spanAbove = true;
                         seedcol++;
@@ -157,7 +126,7 @@ namespace LanduseAllocation
                             stack.Push(new LanduseRaster(seedrow, seedcol - 1));
                     }
                     temcol = seedcol;
-                    while (IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == true || mask[seedrow, seedcol] && seedcol < rightcol)
+                    while ((IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == true || mask[seedrow, seedcol]) && seedcol < rightcol)
                     { seedcol++; }//一直达到边界
                     if (seedcol == temcol)
                         seedcol++;
@@ -172,9 +141,9 @@ namespace LanduseAllocation
             // size.
             if ((pattern1.IsInsied(raster) && pattern1.GetLanduseAt(raster) == landuseCode1) && pattern2.GetLanduseAt(raster) == landuseCode2)
             {
-                return true;
+                return false;
             }
-            else return false;
+            else return true;
         }
         /// <summary>
         /// 将不规则的图斑拆分，依据图斑面积和扫描线方式对图斑进行拆分
@@ -186,19 +155,16 @@ namespace LanduseAllocation
             LandusePatch[] res = new LandusePatch[2];
             res[0] = new LandusePatch();
             res[1] = new LandusePatch();
-            // When area is at least the patch size, both returned patches are empty.
-            if (area < lstRast.Count)
+            // When area is at least the patch size, every cell goes to the first patch.
+            for (int i = 0; i < lstRast.Count; i++)
             {
-                for (int i = 0; i < lstRast.Count; i++)
+                if (i < area)
                 {
-                    if (i < area)
-                    {
-                        res[0].AddRaster(lstRast[i]);
-                    }
-                    else
-                    {
-                        res[1].AddRaster(lstRast[i]);
-                    }
+                    res[0].AddRaster(lstRast[i]);
+                }
+                else
+                {
+                    res[1].AddRaster(lstRast[i]);
                 }
             }
             return res;

@@ -20,7 +20,7 @@ namespace MOCommon
 
             switch (enuObj)
             {
-                case EnuObjective.Suit:
+                case EnuObjective.suitibility:
                     pattern = GenSuitMaxPattern();
                     break;
                 default:
@@ -31,10 +31,54 @@ namespace MOCommon
             return pattern;
         }
 
+        /// <summary>
+        /// 适宜性最大的用地图：从适宜性最高的（栅格，用地）对开始，每个栅格只分配一次，每种用地正好满足其面积。
+        /// </summary>
         private LandusePattern GenSuitMaxPattern()
         {
-            LandusePattern pattern = new LandusePattern();
+            LandusePattern pattern = landuseMgr.InitPattern.Clone();
+            List<int> lstLanduse = landuseMgr.ChangeableList;
 
+            //可变栅格与各用地的适宜性
+            List<Tuple<float, int, int, int>> lstCandidate = new List<Tuple<float, int, int, int>>();
+            for (int i = 0; i < pattern.RowCount; i++)
+            {
+                for (int j = 0; j < pattern.ColCount; j++)
+                {
+                    if (!landuseMgr.IsChangeableAt(i, j)) continue;
+                    foreach (int luCode in lstLanduse)
+                    {
+                        float suit = landuseMgr.GetLanduseLayer(luCode).GetSuitibilityAt(i, j);
+                        lstCandidate.Add(Tuple.Create(suit, i, j, luCode));
+                    }
+                }
+            }
+            //从高到低
+            lstCandidate.Sort((x, y) => y.Item1.CompareTo(x.Item1));
+
+            Dictionary<int, int> dicLeftArea = new Dictionary<int, int>();
+            int totalArea = 0;
+            foreach (int luCode in lstLanduse)
+            {
+                dicLeftArea.Add(luCode, landuseMgr.GetLanduseArea(luCode));
+                totalArea += landuseMgr.GetLanduseArea(luCode);
+            }
+            bool[,] assigned = new bool[pattern.RowCount, pattern.ColCount];
+            foreach (Tuple<float, int, int, int> candidate in lstCandidate)
+            {
+                int luCode = candidate.Item4;
+                if (assigned[candidate.Item2, candidate.Item3] || dicLeftArea[luCode] <= 0) continue;
+                pattern.SetLanduseAt(candidate.Item2, candidate.Item3, luCode);
+                assigned[candidate.Item2, candidate.Item3] = true;
+                dicLeftArea[luCode]--;
+            }
+
+            //与随机生成相同的评价
+            pattern.SetTotalArea(totalArea);
+            foreach (int luCode in lstLanduse)
+            {
+                pattern.AddLayer(landuseMgr.GetLanduseLayer(luCode));
+            }
             return pattern;
         }
     }
@@ -85,13 +129,13 @@ namespace MOCommon
             {
                 switch (lstObject[i])
                 {
-                    case EnuObjective.Suit:
+                    case EnuObjective.suitibility:
                         objectiveVector[i] = pattern.Suit;
                         break;
-                    case EnuObjective.Comp:
+                    case EnuObjective.compactness:
                         objectiveVector[i] = pattern.Comp;
                         break;
-                    case EnuObjective.Cost:
+                    case EnuObjective.cost:
                         objectiveVector[i] = pattern.Cost;
                         break;
                     default:
@@ -178,12 +222,12 @@ namespace MOCommon
         }
 
         /// <summary>
-        /// The new object holds the same LandusePattern and objective list references, so swaps on
-        /// either one change the other's layout.
+        /// The new object holds a deep clone of the LandusePattern, so swaps on either one leave
+        /// the other's layout alone; the objective list is shared.
         /// </summary>
         public MOLandusePattern Clone()
         {
-            return new MOLandusePattern(pattern, lstObject);
+            return new MOLandusePattern(pattern.Clone(), lstObject);
         }
     }
 

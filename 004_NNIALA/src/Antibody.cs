@@ -109,13 +109,13 @@ namespace NNIALA
             {
                 switch(lstObject[i])
                 {                    
-                    case EnuObjective.AGRICULTURE_SUITABILITY:
+                    case EnuObjective.suitibility:
                         objectiveVector[i] = pattern.Suit;
                         break;
-                    case EnuObjective.ECOLOGICAL_COMPACTNESS:
+                    case EnuObjective.compactness:
                         objectiveVector[i] = pattern.Comp;
                         break;
-                    case EnuObjective.CONVERSION_COST:
+                    case EnuObjective.cost:
                         objectiveVector[i] = pattern.Cost;
                         break;
                     default:
@@ -131,9 +131,9 @@ namespace NNIALA
             }
             // These keys are always written, even when the objective list leaves them out, because
             // the crowding and weight code reads values by objective.
-            dicObjectValues[EnuObjective.AGRICULTURE_SUITABILITY] = pattern.Suit;
-            dicObjectValues[EnuObjective.CONVERSION_COST] = pattern.Cost;
-            dicObjectValues[EnuObjective.ECOLOGICAL_COMPACTNESS] = pattern.Comp;
+            dicObjectValues[EnuObjective.suitibility] = pattern.Suit;
+            dicObjectValues[EnuObjective.cost] = pattern.Cost;
+            dicObjectValues[EnuObjective.compactness] = pattern.Comp;
         }
 
         //克隆
@@ -369,6 +369,8 @@ namespace NNIALA
             //meta data included
             luPattern1.MetaData = pattern.MetaData;
             luPattern2.MetaData = pattern.MetaData;
+            luPattern1.NullValue = pattern.NullValue;
+            luPattern2.NullValue = pattern.NullValue;
 
             Childs[0] = new Antibody(luPattern1, lstObject);
             Childs[1] = new Antibody(luPattern2, lstObject);

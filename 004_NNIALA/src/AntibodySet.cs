@@ -98,8 +98,8 @@ namespace NNIALA
                 {
                     if (source != target)
                     {
-                        //较好值为支配值
-                        if (lstAntibody[target].IsDominate(lstAntibody[source]))
+                        //较好值为支配值，相同的目标值互不支配
+                        if (lstAntibody[target].IsDominate(lstAntibody[source]) && !lstAntibody[source].IsDominate(lstAntibody[target]))
                         {
                             //dominant source antibody
                             lstAntibody[source].IsDominant = false;
@@ -174,9 +174,8 @@ namespace NNIALA
             {
                 //选择非支配方案进行杂交
                 Antibody myBody = RndPickAntibodyDominant();
-                // Indexing the population by clone count assumes there are at least as many bodies
-                // as clones. The children are added to the end, so this index stays valid.
-                Antibody otherBody = lstAntibody[i];
+                // Each clone takes part in one crossover.
+                Antibody otherBody = lstCloneBody[i];
 
                 Antibody[] childBodies = myBody.Crossover(otherBody);
                 lstAntibody.Add(childBodies[0]);
@@ -195,36 +194,32 @@ namespace NNIALA
 
             lstCloneBody.Clear();
 
+            // The population can shrink below the size limit here. PropotinalClone later
+            // raises the clone count to make up the gap.
+            int index = 0;
+            while (index < lstAntibody.Count)
+            {
+                //删除非支配集以外的方案
+                if (!lstAntibody[index].IsDominant)
+                {
+                    lstAntibody.RemoveAt(index);
+                }
+                else
+                {
+                    index++;
+                }
+            }
+
             //if dominant size over maximum, re-evaluate crowd distance
             if (dominantSize > size)
             {
-                //others trimmed and only dominant rest based on crowd distance
+                //only dominant rest, the most crowded trimmed first
                 CalculateCrowdedDist();
 
                 lstAntibody.Sort();
                 while (lstAntibody.Count > size)
                 {
-                    int end = lstAntibody.Count - 1;
-
-                    lstAntibody.RemoveAt(end);
-                }
-            }
-            else
-            {
-                // The population can shrink below the size limit here. PropotinalClone later
-                // raises the clone count to make up the gap.
-                int index = 0;
-                while (index < lstAntibody.Count)
-                {
-                    //删除非支配集以外的方案
-                    if (!lstAntibody[index].IsDominant)
-                    {
-                        lstAntibody.RemoveAt(index);
-                    }
-                    else
-                    {
-                        index++;
-                    }
+                    lstAntibody.RemoveAt(0);
                 }
             }
         }
