@@ -92,12 +92,9 @@ namespace LanduseAllocation
                     }
                     if (spanAbove == true)
                     {
-                        // A run that ends exactly at rightcol pushes that last cell; otherwise the
-                        // cell before the stop is pushed.
-                        if (seedcol == rightcol && IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == false && !mask[seedrow, seedcol])
-                            stack.Push(new LanduseRaster(seedrow, seedcol));
-                        else
-                            stack.Push(new LanduseRaster(seedrow, seedcol - 1));
+                        // The scan stops past the run, up to rightcol + 1, so the run's last cell
+                        // is the one before the stop.
+                        stack.Push(new LanduseRaster(seedrow, seedcol - 1));
                     }
 
                     temcol = seedcol;
@@ -120,10 +117,7 @@ namespace LanduseAllocation
                     }
                     if (spanAbove == true)
                     {
-                        if (seedcol == rightcol && IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == false && !mask[seedrow, seedcol])
-                            stack.Push(new LanduseRaster(seedrow, seedcol));
-                        else
-                            stack.Push(new LanduseRaster(seedrow, seedcol - 1));
+                        stack.Push(new LanduseRaster(seedrow, seedcol - 1));
                     }
                     temcol = seedcol;
                     while ((IsEdgeWhenFillDiff(new LanduseRaster(seedrow, seedcol), pattern1, landuseCode1, pattern2, landuseCode2) == true || mask[seedrow, seedcol]) && seedcol < rightcol)

@@ -61,7 +61,7 @@ namespace MOCommon
             foreach (int luCode in lstLanduse)
             {
                 dicLeftArea.Add(luCode, landuseMgr.GetLanduseArea(luCode));
-                totalArea += landuseMgr.GetLanduseArea(luCode);
+                totalArea += dicLeftArea[luCode];
             }
             bool[,] assigned = new bool[pattern.RowCount, pattern.ColCount];
             foreach (Tuple<float, int, int, int> candidate in lstCandidate)
