@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AreaManager_RemoveKeepsTotalAndLastType_WholeAreaTypeIsNotReset()
+        public void AreaManager_RemoveKeepsTotalAndLastType_LoneTypeIsNotReset()
         {
             using (Grids grids = new Grids())
             {
@@ -188,11 +188,11 @@ namespace Tests
                 Assert.Equal(0f, layer.GetCostAt(new LanduseRaster(1, 0)));
                 Assert.Equal(0.25f, layer.GetSuitibilityAt(new LanduseRaster(0, 1)));
 
-                // Only sides towards another code count, not the grid border.
-                Assert.Equal(0f, layer.CountEdge(new LanduseRaster(0, 0), pattern));
-                Assert.Equal(2f, layer.CountEdge(new LanduseRaster(0, 1), pattern));
+                // Sides on the grid border count, as do sides towards another code.
+                Assert.Equal(2f, layer.CountEdge(new LanduseRaster(0, 0), pattern));
+                Assert.Equal(3f, layer.CountEdge(new LanduseRaster(0, 1), pattern));
                 double minEdge = 2 * Math.Sqrt(3 * Math.PI);
-                Assert.Equal(1 - (3 - minEdge) / (12 - minEdge), layer.CalculateCompactness(pattern), 1e-4);
+                Assert.Equal(1 - (8 - minEdge) / (12 - minEdge), layer.CalculateCompactness(pattern), 1e-4);
 
                 layer.LoadSuitibilityFile(grids.Write("t.txt", "1 1/1 1/1 1"));
                 Assert.Equal(0f, layer.GetSuitibilityAt(0, 0));

@@ -95,6 +95,11 @@ namespace Tests
                 Assert.Equal(clone.Pattern.Clone().Cost, clone.ObjectiveVector[0], 1e-4f);
                 Assert.Equal(clone.Pattern.Clone().Suit, clone.ObjectiveVector[1], 1e-4f);
                 Assert.Equal(6, clone.Pattern.CountLanduseArea(1));
+
+                // One swap updates the vector too.
+                MOLandusePattern swapped = moPattern.Clone();
+                swapped.RandomSwap(new LanduseRaster(0, 0), new LanduseRaster(2, 0));
+                Assert.Equal(new[] { swapped.Pattern.Cost, swapped.Pattern.Suit }, swapped.ObjectiveVector);
             }
         }
 

@@ -101,6 +101,18 @@ namespace Tests
                 Assert.True(antibodySet.RndPickAntibodyDominant().IsDominant);
                 Assert.Contains(antibodySet.RndPickAntibody(), antibodySet.LstAntibody);
                 antibodySet.LstAntibody.ForEach(body => LanduseAllocationTests.AssertFixedCellsKept(landuseMgr.InitPattern, body.Pattern));
+
+                // A single body left is cloned back up to Size.
+                antibodySet.LstAntibody = new List<Antibody> { new Antibody(landuseMgr.LoadLandusePattern(grids.InitFile), AllThree) };
+                antibodySet.Reproduce(0.5f);
+                Assert.Equal(8, antibodySet.LstAntibody.Count);
+
+                // An objective on which all bodies are equal weighs 0, and the others direct the mutation.
+                AntibodySet shared = new AntibodySet(landuseMgr, 0, SuitAndComp);
+                Antibody high = Body(landuseMgr, 0.6f, 0.5f);
+                shared.LstAntibody = new List<Antibody> { Body(landuseMgr, 0.2f, 0.5f), high };
+                shared.DirectedMutate(0);
+                Assert.Equal(0.6f, high.UtilityFun());
             }
         }
 

@@ -58,8 +58,8 @@ namespace LanduseAllocation
         {
             if (dicLanduseArea.ContainsKey(landuseCode))
             {
-                // A type holding the whole area is left unchanged.
-                if (dicLanduseArea[landuseCode] == totalArea)
+                // A lone type is left unchanged: no other type can take the change.
+                if (dicLanduseArea.Count == 1)
                 {
                     return;
                 }

@@ -182,12 +182,20 @@ namespace LanduseAllocation
                     edgeCount++;
                 }
             }
+            else
+            {
+                edgeCount++;
+            }
             if (prevRow >= 0)
             {
                 if (pattern.GetLanduseAt(prevRow, raster.Col) != landuseCode)
                 {
                     edgeCount++;
                 }
+            }
+            else
+            {
+                edgeCount++;
             }
             if (prevCol >= 0)
             {
@@ -196,12 +204,20 @@ namespace LanduseAllocation
                     edgeCount++;
                 }
             }
+            else
+            {
+                edgeCount++;
+            }
             if (nextCol < colCount)
             {
                 if (pattern.GetLanduseAt(raster.Row, nextCol) != landuseCode)
                 {
                     edgeCount++;
                 }
+            }
+            else
+            {
+                edgeCount++;
             }
             return edgeCount;
         }

@@ -91,7 +91,7 @@ namespace MOCommon
             get { return pattern; }
             set { pattern = value; }
         }
-        private Random rnd = new Random((int)DateTime.Now.Ticks);
+        private Random rnd = new Random();
 
         private float[] objectiveVector;
         public float[] ObjectiveVector
@@ -168,6 +168,7 @@ namespace MOCommon
         public void RandomSwap(LanduseRaster raster1, LanduseRaster raster2)
         {
             pattern.Swap(raster1, raster2);
+            UpdateObjectiveVector();
         }
 
         public void RandomSwapMany(float percent)

@@ -506,8 +506,8 @@ namespace NNIALA
             return crowdedDist.CompareTo(((Antibody)obj).CrowdedDist);
         }
 
-        //随机数生成器 基于时间
-        private Random rnd = new Random((int)DateTime.Now.Ticks);
+        //随机数生成器 各实例独立取种
+        private Random rnd = new Random();
 
         private Dictionary<EnuObjective, float> dicObjectValues =  new Dictionary<EnuObjective, float>();
         protected List<EnuObjective> lstObject;

@@ -126,7 +126,7 @@ namespace NNIALA
                 lstAntibody.Sort(icp);
 
                 // This needs a non-empty population. When all values are equal, maxValue equals
-                // minValue and Weight divides zero by zero.
+                // minValue and every body gets weight 0 on this objective.
                 float maxValue = lstAntibody[lstAntibody.Count - 1].DicObjectValues[objective];
                 float minValue = lstAntibody[0].DicObjectValues[objective];
 
@@ -143,7 +143,12 @@ namespace NNIALA
         //权重计算
         private float Weight(float maxValue, float minValue, float value)
         {
-            // Maps to 0..1 with 0 for the best body: range 2..10 and value 4 gives 0.25.
+            // Maps to 0..1 with 0 for the best body: range 2..10 and value 4 gives 0.25; equal
+            // bounds give 0 rather than a divide by zero.
+            if (maxValue == minValue)
+            {
+                return 0;
+            }
             return (value - minValue) / (maxValue - minValue);
         }
 
@@ -340,8 +345,9 @@ namespace NNIALA
                 if (lstAntibody[i].IsDominant)
                 {
                     // Rounding down means fewer clones than cloneNumber in total. If clonePortion
-                    // is zero the result is NaN, and the cast gives an undefined count.
-                    int myClones = (int)(cloneNumber * (lstAntibody[i].CrowdedDist / clonePortion));
+                    // is zero, every non-dominated body gets an equal share.
+                    int myClones = clonePortion > 0 ? (int)(cloneNumber * (lstAntibody[i].CrowdedDist / clonePortion))
+                        : cloneNumber / dominantSize;
 
                     for (int j = 0; j < myClones; j++)
                     {

@@ -25,7 +25,7 @@ namespace TxtRasterFileIO
             int[,] pattern;
             try
             {
-                StreamReader streamReader = new StreamReader(fileName);
+                using StreamReader streamReader = new StreamReader(fileName);
                 String colCountLine = streamReader.ReadLine();
 				// Skips the fixed 14-character label field written by TxtRasterFileWriter. Each
 				// header line must be at least that long.
@@ -79,7 +79,7 @@ namespace TxtRasterFileIO
             int[,] pattern;
             try
             {
-                StreamReader streamReader = new StreamReader(fileName);
+                using StreamReader streamReader = new StreamReader(fileName);
                 String colCountLine = streamReader.ReadLine();
 				String colCountStr = colCountLine.Substring (14);
                 metaData.colCount = int.Parse(colCountStr);
@@ -148,7 +148,7 @@ namespace TxtRasterFileIO
             nullValue = float.MinValue;
             try
             {
-                StreamReader streamReader = new StreamReader(fileName);
+                using StreamReader streamReader = new StreamReader(fileName);
                 String colCountLine = streamReader.ReadLine();
                 String colCountStr = colCountLine.Substring(14);
                 colCount = int.Parse(colCountStr);
