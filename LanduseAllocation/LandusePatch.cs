@@ -78,7 +78,6 @@ namespace LanduseAllocation
                     seedcol--;
                 }
                 leftcol = seedcol + 1;	//最左边的一个像素位置
-                seedcol = x1;
                 seedcol = leftcol;
                 seedrow++;	//位移active列表，填充点所在的上一行
                 while (seedcol <= rightcol)	//循环每一个种子点
@@ -103,7 +102,6 @@ namespace LanduseAllocation
                     if (seedcol == temcol)
                         seedcol++;
                 }
-                seedcol = x1;
                 seedcol = leftcol;
                 seedrow = ptemp.Row - 1;	//位移active列表，填充点所在的上一行
                 while (seedcol <= rightcol)	//循环每一个种子点

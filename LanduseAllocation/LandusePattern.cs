@@ -220,21 +220,15 @@ namespace LanduseAllocation
         }
         public void SetLanduseAt(LanduseRaster raster, int landuseCode)
         {
-            int row = raster.Row;
-            int col = raster.Col;
-            SetLanduseAt(row, col, landuseCode);
+            SetLanduseAt(raster.Row, raster.Col, landuseCode);
         }
         public int GetLanduseAt(int row, int col)
         {
-            int landuseCode = nullValue;
-            landuseCode = pattern[row, col];
-            return landuseCode;
+            return pattern[row, col];
         }
         public int GetLanduseAt(LanduseRaster raster)
         {
-            int row = raster.Row;
-            int col = raster.Col;
-            return GetLanduseAt(row, col);
+            return GetLanduseAt(raster.Row, raster.Col);
         }
         /// <summary>
         /// 获取某个栅格的边长
@@ -364,8 +358,7 @@ namespace LanduseAllocation
             // Each cell's perimeter share is removed for both its old and its new code, because a
             // neighbour's edge count depends on which code the cell holds. For a code the cell
             // does not hold, 4 - edge is the count of sides shared with that code.
-            float edge = 0f;
-            edge = CountEdge(raster1, landuseCode1);
+            float edge = CountEdge(raster1, landuseCode1);
             totalPerimeter -= edge;
             edge = CountEdge(raster1, landuseCode2);
             totalPerimeter -= (4 - edge);
@@ -404,7 +397,7 @@ namespace LanduseAllocation
             maxPerimeter = totalArea * 4;
             // The bounds are a circle of equal area as the smallest perimeter and isolated cells
             // as the largest: area 100 gives about 35.4 and 400.
-            minPerimeter = (float)(2 * Math.PI * Math.Sqrt((double)totalArea / Math.PI));
+            minPerimeter = (float)(2 * Math.PI * Math.Sqrt(totalArea / Math.PI));
         }
         public bool IsInsied(LanduseRaster raster)
         {

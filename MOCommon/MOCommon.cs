@@ -16,7 +16,7 @@ namespace MOCommon
 
         public LandusePattern GenerateEIGS(EnuObjective enuObj)
         {
-            LandusePattern pattern = new LandusePattern();
+            LandusePattern pattern;
 
             switch (enuObj)
             {

@@ -151,13 +151,9 @@ namespace NNIALA
         //效用函数 加权最小值
         public float UtilityFun()
         {
-            float value = 0;
-
             // Lower values are better, so the weighted minimum gives the objective where this body
             // is strongest relative to its weight.
-            value = FindWeightedMin(objectiveVector);
-
-            return value;
+            return FindWeightedMin(objectiveVector);
         }
 
         //目标向量除以归一化权重 weight 取最小值
@@ -379,7 +375,7 @@ namespace NNIALA
         }
 
         //分配后第二遍
-        private void DistributeLuIntoChild(LandusePattern newPattern, List<LandusePatch>[,] mtrPatches, Dictionary<int, int> dicLuArea)
+        private void DistributeLuIntoChild(LandusePattern newPattern, List<LandusePatch>[,] mtrPatch, Dictionary<int, int> dicLuArea)
         {
             //地类格式转换
             Dictionary<int, int> dicIndex2Lu = new Dictionary<int, int>();
@@ -395,7 +391,6 @@ namespace NNIALA
                 dicLuArea2.Add(lu, dicLuArea[lu]);
             }
 
-            List<LandusePatch>[,] mtrPatch = mtrPatches;
             int rowUpper = mtrPatch.GetUpperBound(0);
             int colUpper = mtrPatch.GetUpperBound(1);
             for (int row= mtrPatch.GetLowerBound(0); row <= rowUpper; row++)

@@ -361,12 +361,9 @@ namespace NNIALA
         //随机选取任意方案
         public Antibody RndPickAntibody()
         {
-            Antibody antibody = null;
-
             int index = rnd.Next(lstAntibody.Count);
-            antibody = lstAntibody[index];
 
-            return antibody;
+            return lstAntibody[index];
         }
 
         //选择非支配值的方案

@@ -9,8 +9,7 @@ namespace TxtRasterFileIO
         public static int[,] LoadInt(string fileName)
         {
             int rowCount, colCount, nullValue;
-            int[,] retVal = LoadInt(fileName, out rowCount, out colCount, out nullValue);
-            return retVal;
+            return LoadInt(fileName, out rowCount, out colCount, out nullValue);
         }
 
         /// <summary>
@@ -133,8 +132,7 @@ namespace TxtRasterFileIO
         {
             int rowCount, colCount;
             float nullValue;
-            float[,] retVal = LoadFloat(fileName,out rowCount, out colCount, out nullValue);
-            return retVal;
+            return LoadFloat(fileName,out rowCount, out colCount, out nullValue);
         }
 
 
