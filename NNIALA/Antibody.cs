@@ -3,7 +3,6 @@ using MOCommon;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Principal;
 
 namespace NNIALA
 {
