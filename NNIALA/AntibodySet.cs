@@ -188,11 +188,11 @@ namespace NNIALA
             }
 
             //trim
-            TtrimPopulation();
+            TrimPopulation();
         }
 
         //剪枝 支配优先 拥挤度补充
-        private void TtrimPopulation()
+        private void TrimPopulation()
         {
             //find non-dominant solutions
             DefineDominantSet();
