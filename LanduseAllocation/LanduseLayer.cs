@@ -170,56 +170,7 @@ namespace LanduseAllocation
         /// </summary>
         public float CountEdge(LanduseRaster raster, LandusePattern pattern)
         {
-            float edgeCount = 0;
-            int nextRow = raster.Row + 1;
-            int prevRow = raster.Row - 1;
-            int prevCol = raster.Col - 1;
-            int nextCol = raster.Col + 1;
-            if (nextRow < rowCount)
-            {
-                if (pattern.GetLanduseAt(nextRow, raster.Col) != landuseCode)
-                {
-                    edgeCount++;
-                }
-            }
-            else
-            {
-                edgeCount++;
-            }
-            if (prevRow >= 0)
-            {
-                if (pattern.GetLanduseAt(prevRow, raster.Col) != landuseCode)
-                {
-                    edgeCount++;
-                }
-            }
-            else
-            {
-                edgeCount++;
-            }
-            if (prevCol >= 0)
-            {
-                if (pattern.GetLanduseAt(raster.Row, prevCol) != landuseCode)
-                {
-                    edgeCount++;
-                }
-            }
-            else
-            {
-                edgeCount++;
-            }
-            if (nextCol < colCount)
-            {
-                if (pattern.GetLanduseAt(raster.Row, nextCol) != landuseCode)
-                {
-                    edgeCount++;
-                }
-            }
-            else
-            {
-                edgeCount++;
-            }
-            return edgeCount;
+            return pattern.CountEdge(raster, landuseCode);
         }
     }
 }

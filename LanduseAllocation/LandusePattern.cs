@@ -233,7 +233,7 @@ namespace LanduseAllocation
         /// <summary>
         /// 获取某个栅格的边长
         /// </summary>
-        private float CountEdge(LanduseRaster raster, int landuseCode)
+        internal float CountEdge(LanduseRaster raster, int landuseCode)
         {
             float edgeCount = 0f;
             int nextRow = raster.Row + 1;
