@@ -59,7 +59,6 @@ namespace TxtRasterFileIO
                         pattern[i, j] = int.Parse(val);
                     }
                 }
-                streamReader.Close();
             }
             catch (Exception e)
             {
@@ -118,7 +117,6 @@ namespace TxtRasterFileIO
                         pattern[i, j] = int.Parse(val);
                     }
                 }
-                streamReader.Close();
             }
             catch (Exception e)
             {
@@ -180,7 +178,6 @@ namespace TxtRasterFileIO
                         }
                     }
                 }
-                streamReader.Close();
                 return pattern;
             }
             catch (Exception e)
